@@ -182,9 +182,8 @@ public class HudUI : MonoBehaviour
         if (weaponManager != null && weaponManager.CurrentWeapon != null)
         {
             OnWeaponChanged(weaponManager.CurrentWeapon);
-            // The mag is shown as full because no current count is read here; the next ammo event
-            // corrects it.
-            OnAmmoChanged(weaponManager.CurrentWeapon.magSize, weaponManager.CurrentWeapon.magSize);
+            // The controller's count is shown, since shots may have been fired before the HUD bound.
+            OnAmmoChanged(weaponController.CurrentAmmo, weaponManager.CurrentWeapon.magSize);
         }
     }
 

@@ -89,7 +89,7 @@ public class WeaponController : NetworkBehaviour
 
         if (currentWeapon.fireMode == FireMode.FullAuto && inputReader.AttackPressed)
             TryFire();
-        else if (currentWeapon.fireMode == FireMode.SemiAuto && inputReader.AttackPressed)
+        else if (currentWeapon.fireMode == FireMode.SemiAuto && inputReader.AttackPressedThisFrame)
             TryFire();
     }
 

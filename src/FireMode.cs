@@ -1,0 +1,5 @@
+public enum FireMode
+{
+    FullAuto,
+    SemiAuto
+}
