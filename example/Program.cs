@@ -31,6 +31,8 @@ public static class Program
     {
         Scenes.Register();
         SceneManager.LoadScene("MainMenu");
+        // The scene loads at the end of the first frame and starts in the second.
+        Engine.Tick(FrameTime);
         Engine.Tick(FrameTime);
     }
 
