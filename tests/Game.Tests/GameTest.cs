@@ -15,14 +15,14 @@ public abstract class GameTest : IDisposable
 {
     protected readonly StringWriter Log = new StringWriter();
     private readonly TextWriter console = Console.Out;
-    private readonly string prefsPath = Path.GetTempFileName();
+    protected readonly string PrefsPath = Path.GetTempFileName();
 
     protected GameTest()
     {
         Console.SetOut(Log);
         Engine.Reset();
         Application.HasQuit = false;
-        PlayerPrefs.Open(prefsPath);
+        PlayerPrefs.Open(PrefsPath);
         Program.Start();
     }
 
@@ -30,7 +30,7 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         Console.SetOut(console);
-        File.Delete(prefsPath);
+        File.Delete(PrefsPath);
     }
 
     protected static void Run(params string[] commands)
