@@ -217,6 +217,7 @@ public static class Scenes
         rifle.fireRate = 10f;
         rifle.baseSpread = 0.3f;
         rifle.adsSpread = 0.05f;
+        rifle.adsZoomFOV = 45f;
         rifle.viewmodelAdsFOV = 50f;
         return rifle;
     }

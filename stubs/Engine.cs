@@ -316,7 +316,7 @@ namespace UnityEngine
             Time.time = 0f;
             frame = 0;
             context.Drain();
-            InputSystem.InputControl.EndFrame();
+            InputSystem.InputControl.EndFrame(true);
         }
 
         private static List<MonoBehaviour> Live() =>

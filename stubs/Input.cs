@@ -10,11 +10,11 @@ namespace UnityEngine.InputSystem
 
         protected InputControl() { controls.Add(this); }
 
-        protected virtual void ClearFrame() { }
+        protected virtual void ClearFrame(bool release) { }
 
-        internal static void EndFrame()
+        internal static void EndFrame(bool release = false)
         {
-            foreach (InputControl control in controls) control.ClearFrame();
+            foreach (InputControl control in controls) control.ClearFrame(release);
         }
     }
 
@@ -31,7 +31,11 @@ namespace UnityEngine.InputSystem
 
         public void Release() => isPressed = false;
 
-        protected override void ClearFrame() => wasPressedThisFrame = false;
+        protected override void ClearFrame(bool release)
+        {
+            wasPressedThisFrame = false;
+            isPressed &= !release;
+        }
     }
 
     public class KeyControl : ButtonControl { }
@@ -43,7 +47,7 @@ namespace UnityEngine.InputSystem
         public Vector2 ReadValue() => value;
         public void Set(Vector2 newValue) => value = newValue;
 
-        protected override void ClearFrame() => value = Vector2.zero;
+        protected override void ClearFrame(bool release) => value = Vector2.zero;
     }
 
     public class Keyboard

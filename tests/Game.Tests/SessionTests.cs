@@ -131,6 +131,15 @@ public class SessionTests : GameTest
     }
 
     [Fact]
+    public void HudShowsShotsFiredBeforeItBound()
+    {
+        Run("click Create", "press LeftButton");
+        StartMatch();
+
+        Assert.Equal("29 / 30", Text("Ammo"));
+    }
+
+    [Fact]
     public void ClientsStartDoesNothing()
     {
         Run("type JoinCode " + OtherPlayersLobby(), "click Join");
