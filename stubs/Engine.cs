@@ -68,7 +68,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -286,7 +285,7 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray())
             {
                 if (c.done || c.frame == frame || Time.time < c.resumeAt) continue;
-                if (IsLive(c.owner)) c.Step();
+                if (!c.owner.destroyed && c.owner.gameObject.activeInHierarchy) c.Step();
                 else c.done = true;
             }
             coroutines.RemoveAll(c => c.done);

@@ -189,11 +189,9 @@ namespace Unity.Networking.Transport.Relay
         public RelayServerData(Guid allocationId, string connectionType)
         {
             AllocationId = allocationId;
-            ConnectionType = connectionType;
         }
 
         public Guid AllocationId { get; }
-        public string ConnectionType { get; }
     }
 }
 
