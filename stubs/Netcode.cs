@@ -65,7 +65,6 @@ namespace Unity.Netcode
         public NetworkManager NetworkManager => NetworkManager.Singleton;
         public bool IsOwner => NetworkObject.IsOwner;
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public ulong OwnerClientId => NetworkObject.OwnerClientId;
 
         public virtual void OnNetworkSpawn() { }
