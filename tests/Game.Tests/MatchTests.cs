@@ -95,6 +95,16 @@ public class MatchTests : GameTest
     }
 
     [Fact]
+    public void SelfKillGoesToTheFeedWithoutAPopup()
+    {
+        LocalPlayer.GetComponent<Health>().TakeDamage(new DamageInfo { Damage = 100, AttackerClientId = 0 });
+        Run("wait 0");
+
+        Assert.Equal("Player 0 → Player 0", Text("KillFeedEntry(Clone)"));
+        Assert.Equal("", Text("Elimination"));
+    }
+
+    [Fact]
     public void PingShowsTheRoundTripTimeInItsColour()
     {
         UnityTransport transport = NetworkManager.Singleton.GetComponent<UnityTransport>();

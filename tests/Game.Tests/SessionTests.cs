@@ -164,6 +164,19 @@ public class SessionTests : GameTest
     }
 
     [Fact]
+    public void VanishedLobbyIsWarnedOfAndLeavingStillWorks()
+    {
+        Run("click Create");
+        LobbyService.Instance.DeleteLobbyAsync(LobbyManager.Instance.CurrentLobby.Id).Wait();
+        Run("wait 2", "click Leave");
+
+        Assert.Contains("Warning: Poll failed: Lobby not found", Log.ToString());
+        Assert.Contains("Warning: Error leaving lobby: Lobby not found", Log.ToString());
+        Assert.Null(LobbyManager.Instance.CurrentLobby);
+        Assert.NotNull(Find<Button>("Create"));
+    }
+
+    [Fact]
     public void MemberLeavingRemovesOnlyItself()
     {
         Run("type JoinCode " + OtherPlayersLobby(), "click Join");
