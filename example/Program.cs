@@ -61,9 +61,10 @@ public static class Program
                 if (slider != null) slider.value = Number(2);
                 break;
             case "press":
-                Control(name)?.Press();
+                ButtonControl key = Control(name);
+                key?.Press();
                 Engine.Tick(FrameTime);
-                Control(name)?.Release();
+                key?.Release();
                 break;
             case "hold":
                 Control(name)?.Press();
