@@ -318,8 +318,7 @@ namespace UnityEngine
             InputSystem.InputControl.EndFrame(true);
         }
 
-        private static List<MonoBehaviour> Live() =>
-            objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components.OfType<MonoBehaviour>()).Where(IsLive).ToList();
+        private static List<MonoBehaviour> Live() => Object.FindObjectsByType<MonoBehaviour>().Where(IsLive).ToList();
 
         private static bool IsLive(MonoBehaviour b) => !b.destroyed && b.awoken && b.enabled && b.gameObject.activeInHierarchy;
 
