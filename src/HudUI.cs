@@ -320,6 +320,10 @@ public class HudUI : MonoBehaviour
         if (keepVisibleTime > 0f)
             yield return new WaitForSeconds(keepVisibleTime);
 
+        // An entry trimmed from the feed meanwhile is already gone.
+        if (entry == null)
+            yield break;
+
         // Without a CanvasGroup the entry is removed without a fade.
         var group = entry.GetComponent<CanvasGroup>();
         if (group != null)

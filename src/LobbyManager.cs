@@ -143,8 +143,11 @@ public class LobbyManager : MonoBehaviour
         if (CurrentLobby == null) return;
         try
         {
-            // Replaces the stored snapshot with the service's latest copy before listeners see it.
-            CurrentLobby = await LobbyService.Instance.GetLobbyAsync(CurrentLobby.Id);
+            // Replaces the stored snapshot with the service's latest copy before listeners see it,
+            // unless the player left that lobby while the request was out.
+            Lobby latest = await LobbyService.Instance.GetLobbyAsync(CurrentLobby.Id);
+            if (CurrentLobby == null || CurrentLobby.Id != latest.Id) return;
+            CurrentLobby = latest;
             OnLobbyUpdated?.Invoke(CurrentLobby);
         }
         catch (LobbyServiceException e)

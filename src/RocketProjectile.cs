@@ -195,9 +195,9 @@ public class RocketProjectile : MonoBehaviour
         }
         else if (weapon != null && weapon.projectileGravityScale > 0f && rb != null && !rb.isKinematic)
         {
-            // Built-in gravity is off, so scaled gravity is applied here. A scale of 0 flies
-            // straight.
-            rb.AddForce(Physics.gravity * weapon.projectileGravityScale, ForceMode.Acceleration);
+            // Built-in gravity is off, so scaled gravity is applied here, by the frame's time as the
+            // remote copy does. A scale of 0 flies straight.
+            rb.linearVelocity += Physics.gravity * weapon.projectileGravityScale * Time.deltaTime;
             if (rb.linearVelocity.sqrMagnitude > 0.01f)
             {
                 transform.rotation = Quaternion.LookRotation(rb.linearVelocity);
@@ -241,7 +241,7 @@ public class RocketProjectile : MonoBehaviour
             ? collision.GetContact(0).normal
             : -transform.forward;
 
-        owningController.RaiseExplosion(transform.position, normal, hitNetId, hitPlayer);
+        owningController.RaiseExplosion(transform.position, normal, hitNetId, hitPlayer, weapon.weaponId);
         Destroy(gameObject);
     }
 }

@@ -199,7 +199,7 @@ public class WeaponController : NetworkBehaviour
                 NetworkObject hitNetObj = hit.collider.GetComponentInParent<NetworkObject>();
                 bool isPlayerHit = hitNetObj != null && ((1 << hit.collider.gameObject.layer) & targetLayer) != 0;
                 ulong directId = isPlayerHit ? hitNetObj.NetworkObjectId : 0UL;
-                RaiseExplosion(hit.point, hit.normal, directId, isPlayerHit);
+                RaiseExplosion(hit.point, hit.normal, directId, isPlayerHit, currentWeapon.weaponId);
                 return true;
             }
         }
@@ -215,22 +215,35 @@ public class WeaponController : NetworkBehaviour
     /// <summary>
     /// Asks the server to resolve an explosion: damage, knockback and the VFX/SFX broadcast.
     /// </summary>
-    public void RaiseExplosion(Vector3 point, Vector3 normal, ulong directHitNetId, bool hasDirectHit)
+    public void RaiseExplosion(Vector3 point, Vector3 normal, ulong directHitNetId, bool hasDirectHit, int weaponId)
     {
-        ApplyExplosionRpc(point, normal, directHitNetId, hasDirectHit);
+        ApplyExplosionRpc(point, normal, directHitNetId, hasDirectHit, weaponId);
     }
 
+    /// <summary>
+    /// The loadout's weapon with that id: an explosion belongs to the weapon that fired the rocket,
+    /// whatever is held when it lands.
+    /// </summary>
+    private WeaponData LoadoutWeapon(int weaponId) => Array.Find(GetComponent<WeaponManager>().Loadout, w => w.weaponId == weaponId);
+
     [Rpc(SendTo.Server)]
-    private void ApplyExplosionRpc(Vector3 point, Vector3 normal, ulong directHitNetId, bool hasDirectHit)
+    private void ApplyExplosionRpc(Vector3 point, Vector3 normal, ulong directHitNetId, bool hasDirectHit, int weaponId)
     {
-        WeaponData weapon = GetComponent<WeaponManager>().CurrentWeapon;
+        WeaponData weapon = LoadoutWeapon(weaponId);
         if (weapon == null || weapon.weaponType != WeaponType.Projectile) return;
+
+        // The point must lie within a rocket's flight from the muzzle in its lifetime, gravity drop
+        // included, and a direct hit within the blast.
+        float lifetime = weapon.projectileLifetime;
+        float reach = lifetime * (weapon.projectileSpeed + 0.5f * Physics.gravity.magnitude * weapon.projectileGravityScale * lifetime);
+        if ((point - Muzzle.position).magnitude > reach) return;
 
         HashSet<Health> damagedTargets = new HashSet<Health>();
         HashSet<PlayerController> knockedTargets = new HashSet<PlayerController>();
 
         // Direct hit applies full damage (no falloff at center)
         if (hasDirectHit && NetworkManager.SpawnManager.SpawnedObjects.TryGetValue(directHitNetId, out NetworkObject directNetObj)
+            && (directNetObj.transform.position - point).magnitude <= weapon.explosionRadius
             && directNetObj.TryGetComponent<Health>(out Health directHealth))
         {
             if (directNetObj.OwnerClientId != OwnerClientId)
@@ -283,13 +296,13 @@ public class WeaponController : NetworkBehaviour
             }
         }
 
-        PlayExplosionRpc(point, normal);
+        PlayExplosionRpc(point, normal, weaponId);
     }
 
     [Rpc(SendTo.Everyone)]
-    private void PlayExplosionRpc(Vector3 point, Vector3 normal)
+    private void PlayExplosionRpc(Vector3 point, Vector3 normal, int weaponId)
     {
-        WeaponData weapon = GetComponent<WeaponManager>().CurrentWeapon;
+        WeaponData weapon = LoadoutWeapon(weaponId);
         if (weapon == null) return;
 
         RocketProjectile.DespawnOldestRemoteFor(OwnerClientId);
@@ -350,7 +363,7 @@ public class WeaponController : NetworkBehaviour
         NetworkObject hitNetObj = hit.collider.GetComponentInParent<NetworkObject>();
         if (hitNetObj == null) return endPoint;
         bool headshot = hit.collider.CompareTag("Head");
-        ApplyHitRpc(hitNetObj.NetworkObjectId, headshot);
+        ApplyHitRpc(hitNetObj.NetworkObjectId, headshot, hit.point);
         return endPoint;
     }
 
@@ -361,15 +374,31 @@ public class WeaponController : NetworkBehaviour
     }
 
     [Rpc(SendTo.Server)]
-    private void ApplyHitRpc(ulong targetNetworkObjectId, bool isHeadshot)
+    private void ApplyHitRpc(ulong targetNetworkObjectId, bool isHeadshot, Vector3 hitPoint)
     {
         WeaponData weapon = GetComponent<WeaponManager>().CurrentWeapon;
-        if (weapon == null) return;
+        if (weapon == null || weapon.weaponType != WeaponType.Hitscan) return;
 
         if (!NetworkManager.SpawnManager.SpawnedObjects.TryGetValue(targetNetworkObjectId, out NetworkObject targetNetObj))
             return;
 
         if (!targetNetObj.TryGetComponent<Health>(out Health health)) return;
+
+        // The server traces the shot again from the shooter's eye through the reported point: the
+        // first thing hit within range must be the target, and its head when a headshot is claimed.
+        Transform aimOrigin = aimSource != null ? aimSource : Muzzle;
+        int hitCount = Physics.RaycastNonAlloc(aimOrigin.position, hitPoint - aimOrigin.position, hitscanBuffer, weapon.range, environmentLayer | targetLayer);
+        Collider firstHit = null;
+        float firstDistance = float.MaxValue;
+        for (int i = 0; i < hitCount; i++)
+        {
+            RaycastHit h = hitscanBuffer[i];
+            if (h.distance >= firstDistance || h.collider.GetComponentInParent<NetworkObject>() == NetworkObject) continue;
+            firstHit = h.collider;
+            firstDistance = h.distance;
+        }
+        if (firstHit == null || firstHit.GetComponentInParent<NetworkObject>() != targetNetObj || firstHit.CompareTag("Head") != isHeadshot)
+            return;
 
         int damage = isHeadshot ? Mathf.RoundToInt(weapon.damage * weapon.headshotMultiplier) : weapon.damage;
 
@@ -416,7 +445,7 @@ public class WeaponController : NetworkBehaviour
 
     public void TryReload()
     {
-        if (isReloading) return;
+        if (isReloading || currentWeapon == null) return;
         if (currentAmmo >= currentWeapon.magSize) return;
 
         isReloading = true;

@@ -87,8 +87,6 @@ namespace UnityEngine
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
-    public enum ForceMode { Acceleration }
-
     public struct ContactPoint
     {
         public Vector3 normal;
@@ -108,9 +106,6 @@ namespace UnityEngine
         public bool isKinematic;
         public bool useGravity = true;
         public Vector3 linearVelocity;
-        internal Vector3 acceleration;
-
-        public void AddForce(Vector3 force, ForceMode mode) => acceleration += force;
     }
 
     public static class Physics
@@ -157,8 +152,7 @@ namespace UnityEngine
             foreach (Rigidbody body in Object.FindObjectsByType<Rigidbody>())
             {
                 if (body.isKinematic) continue;
-                body.linearVelocity += ((body.useGravity ? gravity : Vector3.zero) + body.acceleration) * deltaTime;
-                body.acceleration = Vector3.zero;
+                if (body.useGravity) body.linearVelocity += gravity * deltaTime;
                 Vector3 move = body.linearVelocity * deltaTime;
                 Collider[] own = body.gameObject.components.OfType<Collider>().ToArray();
                 IEnumerable<Collider> others = Colliders(~0).Where(c => c.gameObject != body.gameObject && !own.Any(o => ignored.Contains((o, c))));

@@ -163,7 +163,7 @@ public class WeaponTests : GameTest
         Run("press 2", "press 2", "press LeftButton");
         Assert.Equal(2, Active("Rocket(Clone)").Length);
 
-        Run("wait 0.5");
+        Run("press 2", "wait 0.5");
         Assert.Equal(0, remote.CurrentHealth.Value);
         Assert.Empty(Active("Rocket(Clone)"));
         Assert.NotEmpty(Active("Explosion(Clone)"));
