@@ -59,7 +59,7 @@ public class WeaponManager : NetworkBehaviour
         if (!IsOwner) return;
 
         weaponController.OnADSChanged += OnADSChanged;
-        inputReader.OnNextPressed += OnNextPresseed;
+        inputReader.OnNextPressed += OnNextPressed;
     }
 
     public override void OnDestroy()
@@ -69,7 +69,7 @@ public class WeaponManager : NetworkBehaviour
         if (weaponController != null)
             weaponController.OnADSChanged -= OnADSChanged;
         if (inputReader != null)
-            inputReader.OnNextPressed -= OnNextPresseed;
+            inputReader.OnNextPressed -= OnNextPressed;
     }
 
     public override void OnNetworkDespawn()
@@ -79,7 +79,7 @@ public class WeaponManager : NetworkBehaviour
         if (weaponController != null)
             weaponController.OnADSChanged -= OnADSChanged;
 
-        inputReader.OnNextPressed -= OnNextPresseed;
+        inputReader.OnNextPressed -= OnNextPressed;
     }
 
     void Update()
@@ -87,7 +87,7 @@ public class WeaponManager : NetworkBehaviour
         if (!IsOwner) return;
     }
 
-    private void OnNextPresseed()
+    private void OnNextPressed()
     {
         SwitchNext();
     }
