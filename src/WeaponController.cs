@@ -146,7 +146,7 @@ public class WeaponController : NetworkBehaviour
         Vector3 direction = muzzle.forward;
         Vector3 endPoint = origin + direction * currentWeapon.range;
 
-        bool spawnedRocket = false;
+        bool explodedAtMuzzle = false;
         switch (currentWeapon.weaponType)
         {
             case WeaponType.Hitscan:
@@ -154,12 +154,12 @@ public class WeaponController : NetworkBehaviour
                 break;
 
             case WeaponType.Projectile:
-                spawnedRocket = FireProjectile(origin, direction);
+                explodedAtMuzzle = FireProjectile(origin, direction);
                 endPoint = origin + direction;
                 break;
         }
 
-        if (!spawnedRocket)
+        if (!explodedAtMuzzle)
             PlayFireRemoteRpc(origin, endPoint, NetworkManager.ServerTime.Time);
 
         if (currentAmmo == 0)
