@@ -310,7 +310,7 @@ public class WeaponController : NetworkBehaviour
         if (weapon.explosionVfxPrefab != null)
         {
             Quaternion rot = Quaternion.FromToRotation(Vector3.up, normal);
-            UnityEngine.Object.Instantiate(weapon.explosionVfxPrefab, point, rot);
+            Instantiate(weapon.explosionVfxPrefab, point, rot);
         }
 
         AudioManager.Instance.PlayWorld3D(weapon.explosionSound, point, SoundCategory.SFX, 1f);

@@ -95,8 +95,7 @@ public class WeaponManager : NetworkBehaviour
     public void SwitchNext()
     {
         // Wraps back to slot 0 after the last weapon; an empty loadout would divide by zero here.
-        int next = (CurrentWeaponIndex.Value + 1) % weaponLoadout.Length;
-        CurrentWeaponIndex.Value = next;
+        CurrentWeaponIndex.Value = (CurrentWeaponIndex.Value + 1) % weaponLoadout.Length;
     }
 
     private void OnWeaponIndexChanged(int oldVal, int newVal)

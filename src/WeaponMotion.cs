@@ -124,9 +124,8 @@ public class WeaponMotion : NetworkBehaviour
         Vector3 bobOffset = Vector3.zero;
         if (playerController.IsMoving)
         {
-            float spd = playerController.MoveInputMagnitude;
             // Bob phase advances with move input strength, so slow walking bobs slower.
-            bobTimer += currentWeapon.bobSpeed * dt * spd;
+            bobTimer += currentWeapon.bobSpeed * dt * playerController.MoveInputMagnitude;
             bobOffset.y = Mathf.Sin(bobTimer) * currentWeapon.bobAmount;
             // Horizontal sway runs at half the vertical frequency, tracing a figure-eight, with
             // half the amplitude.
