@@ -171,12 +171,12 @@ public class WeaponMotion : NetworkBehaviour
 
         if (reloading)
         {
-            // elapsed is progress from 0 to 1; a zero reload time ends the animation immediately.
-            float elapsed = reloadDuration > 0f
+            // progress runs from 0 to 1; a zero reload time ends the animation immediately.
+            float progress = reloadDuration > 0f
                 ? (Time.time - reloadStartTime) / reloadDuration
                 : 1f;
 
-            if (elapsed >= 1f)
+            if (progress >= 1f)
             {
                 reloading = false;
             }
@@ -184,8 +184,8 @@ public class WeaponMotion : NetworkBehaviour
             {
 
                 // Sine of pi times progress rises to 1 at the midpoint and back to 0, e.g. 0.5
-                // elapsed gives the full drop.
-                float t = Mathf.Sin(Mathf.PI * elapsed);
+                // progress gives the full drop.
+                float t = Mathf.Sin(Mathf.PI * progress);
                 reloadOffset   = currentWeapon.reloadDropOffset * t;
                 reloadRotation = Quaternion.Euler(currentWeapon.reloadDropEuler * t);
             }
