@@ -82,11 +82,6 @@ public class WeaponManager : NetworkBehaviour
         inputReader.OnNextPressed -= OnNextPressed;
     }
 
-    void Update()
-    {
-        if (!IsOwner) return;
-    }
-
     private void OnNextPressed()
     {
         SwitchNext();
